@@ -87,18 +87,21 @@ namespace KactusServer
             return filas;
         }
 
-        private long Ejecutar(string sql, IList<object> valores)
+        private void Ejecutar(string sql, IList<object> valores)
         {
             lock (Db)
             {
                 Comando(sql, valores).ExecuteNonQuery();
-                return (long)new SqliteCommand("SELECT last_insert_rowid()", Db).ExecuteScalar();
             }
         }
 
         private int Registrar(string operacion, IEnumerable<object> datos)
         {
-            return (int)Ejecutar("INSERT INTO llamadas (operacion, datos) VALUES (@p1, @p2)", new object[] { operacion, string.Join("|", datos) });
+            lock (Db)
+            {
+                Ejecutar("INSERT INTO llamadas (operacion, datos) VALUES (@p1, @p2)", new object[] { operacion, string.Join("|", datos) });
+                return (int)(long)new SqliteCommand("SELECT last_insert_rowid()", Db).ExecuteScalar();
+            }
         }
 
         /// <summary>Filas de la consulta como XML de un DataTable con el nombre del proveedor.</summary>
