@@ -226,6 +226,17 @@ namespace KNMCrelmBD.Tests
         }
 
         [Fact]
+        public void Login_en_canal_perdido_devuelve_falla()
+        {
+            Entrar();
+            Reiniciar();
+            object datos;
+            string error;
+            Assert.Equal(1, Login("ana", "secreto", out datos, out error));
+            Assert.NotEmpty(error);
+        }
+
+        [Fact]
         public void Dispose_cierra_el_canal()
         {
             Entrar();

@@ -6,10 +6,10 @@ namespace KactusDiscovery
     {
         private readonly T canal;
 
-        /// <summary>Abre un canal WCF hacia net.tcp://{server}/{service} (server = host:puerto).</summary>
+        /// <summary>Abre un canal WCF con seguridad de transporte hacia net.tcp://{server}/{service} (server = host:puerto).</summary>
         public ServiceWrapper(string server, string service)
         {
-            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
             ChannelFactory<T> fabrica = new ChannelFactory<T>(binding, new EndpointAddress("net.tcp://" + server + "/" + service));
             canal = fabrica.CreateChannel();
         }

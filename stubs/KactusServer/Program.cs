@@ -28,7 +28,7 @@ namespace KactusServer
         public static ServiceHost Abrir(string servidor, string servicio)
         {
             ServiceHost host = new ServiceHost(typeof(Servicio));
-            host.AddServiceEndpoint(typeof(IKNMCrelmWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://" + servidor + "/" + servicio);
+            host.AddServiceEndpoint(typeof(IKNMCrelmWCF), new NetTcpBinding(SecurityMode.Transport), "net.tcp://" + servidor + "/" + servicio);
             host.Open();
             return host;
         }
