@@ -12,7 +12,7 @@ namespace KNMCrelmBD
     [Guid("C4552103-1F8D-48A7-A586-344AEEB9D7CB")]
     public interface IKNMCrelm
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

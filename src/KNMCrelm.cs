@@ -23,8 +23,8 @@ namespace KNMCrelmBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
         #endregion
         #region "Constructor"
         public KNMCrelm()
@@ -34,7 +34,7 @@ namespace KNMCrelmBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             int mLngStatus = 0;
             mLngStatus = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (mLngStatus == 1)
@@ -53,15 +53,15 @@ namespace KNMCrelmBD
         [SuppressMessage("Microsoft.Reliability", "CA2001:AvoidCallingProblematicMethods", MessageId = "System.GC.Collect")]
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            var Resultado2 = default(object);
+            var resultado = default(object);
             try
             {
-                Resultado2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,  out ErrorCount,  ref OwnerData);
-                if (Resultado2 == null)
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,  out ErrorCount,  ref OwnerData);
+                if (resultado == null)
                 {
-                    Resultado2 = System.DBNull.Value;
+                    resultado = System.DBNull.Value;
                 }
-                return Resultado2;
+                return resultado;
             }
             catch (FaultException localException)
             {
@@ -71,22 +71,22 @@ namespace KNMCrelmBD
             catch (CommunicationException )
             {
                 InicializaServer();
-                Resultado2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Resultado2 == null)
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (resultado == null)
                 {
-                    Resultado2 = System.DBNull.Value;
+                    resultado = System.DBNull.Value;
                 }
-                return Resultado2;
+                return resultado;
             }
             catch (TimeoutException )
             {
                 InicializaServer();
-                Resultado2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Resultado2 == null)
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (resultado == null)
                 {
-                    Resultado2 = System.DBNull.Value;
+                    resultado = System.DBNull.Value;
                 }
-                return Resultado2;
+                return resultado;
 
             }
             catch (Exception e)
@@ -302,9 +302,9 @@ namespace KNMCrelmBD
 
                 throw new COMException(localException.Message);
             }
-            catch (CommunicationException mm)
+            catch (CommunicationException e)
             {
-                throw new COMException(mm.Message);
+                throw new COMException(e.Message);
             }
             catch (TimeoutException e)
             {
@@ -681,11 +681,11 @@ namespace KNMCrelmBD
         #endregion
 
         #region "Set appserver"
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            KactusDiscovery.ServiceWrapper<IKNMCrelmWCF> _svc = new KactusDiscovery.ServiceWrapper<IKNMCrelmWCF>(valueA, valueB);
+            g_servidor = pStServidor;
+            g_servicio = pStServicio;
+            KactusDiscovery.ServiceWrapper<IKNMCrelmWCF> _svc = new KactusDiscovery.ServiceWrapper<IKNMCrelmWCF>(pStServidor, pStServicio);
             com = _svc.Channel;
             
         }
