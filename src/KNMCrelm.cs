@@ -35,8 +35,7 @@ namespace KNMCrelmBD
         private void InicializaServer()
         {
             Set_Appserver(g_servidor, g_servicio);
-            int mLngStatus = 0;
-            mLngStatus = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
+            int mLngStatus = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (mLngStatus == 1)
             {
                 throw new COMException(g_Txterror);
@@ -404,12 +403,9 @@ namespace KNMCrelmBD
 
         public DateTime BuscarFechaServidor()
         {
-            DateTime FechaHoraBD = new DateTime();
             try
             {
-                
-                FechaHoraBD = com.BuscarFechaServidor();
-                return FechaHoraBD;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException localException)
             {
@@ -500,8 +496,7 @@ namespace KNMCrelmBD
             try
             {
                 object[] localpDataIN = (object[])pDataIN;
-                int result = com.GenerarRMT(localpDataIN);
-                return result;
+                return com.GenerarRMT(localpDataIN);
             }
             catch (FaultException localException)
             {
